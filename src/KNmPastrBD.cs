@@ -210,21 +210,21 @@ namespace KNmPastrBD
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] aData;
-            // Any value other than DBNull must already be an object[]. Anything else fails the
-            // cast, and the general handler reports it as a COMException.
-            if (!(Data is DBNull))
-            {
-                aData = (object[])Data;
-            }
-            else
-            {
-                aData = new object[1];
-                aData[0] = "";
-            }
-
+            object[] aData = null;
             try
             {
+                // Any value other than DBNull must already be an object[]. Anything else fails the
+                // cast, and the general handler reports it as a COMException.
+                if (!(Data is DBNull))
+                {
+                    aData = (object[])Data;
+                }
+                else
+                {
+                    aData = new object[1];
+                    aData[0] = "";
+                }
+
                 return com.AS_DataRequest(ProviderName, aData);
 
             }
