@@ -30,9 +30,8 @@ namespace Appserver
 
         public static void Main(string[] args)
         {
-            string port = args.Length > 0 ? args[0] : "8090";
-            Open(port);
-            Console.WriteLine("Appserver stand-in listening on net.tcp://127.0.0.1:" + port + "/IKNmPastrWCF");
+            ServiceHost host = Open(args.Length > 0 ? args[0] : "8090");
+            Console.WriteLine("Appserver stand-in listening on " + host.Description.Endpoints[0].Address);
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
 
