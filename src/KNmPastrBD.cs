@@ -72,8 +72,7 @@ namespace KNmPastrBD
             Set_Appserver(g_valueA, g_valueB);
             // A return value of 1 is treated as a failed login and raised to the COM caller with
             // the server's error text. A communication or timeout failure inside ProgramLogin
-            // returns 0 instead, so it does not raise here, and the caller goes on to retry on the
-            // new channel.
+            // returns 1 too, with the exception's text, so it raises here as well.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -93,8 +92,9 @@ namespace KNmPastrBD
             object resultado;
             try
             {
-                // Only communication and timeout failures trigger a single reconnect and retry. A
-                // fault returned by the server is passed on without retrying.
+                // Only a communication failure triggers a single reconnect and retry. A timeout
+                // reconnects but is reported, because the server may already have applied the
+                // delta. A fault returned by the server is passed on without retrying.
                 resultado = this.com.AS_ApplyUpdates(ProviderName, Delta,
                    MaxErrors, out ErrorCount, ref OwnerData);
                 if (resultado == null)
@@ -124,18 +124,10 @@ namespace KNmPastrBD
                 else
                     return resultado;  
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                resultado = this.com.AS_ApplyUpdates(ProviderName, Delta,
-                   MaxErrors, out ErrorCount, ref OwnerData);
-                if (resultado == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                    return resultado;  
-           
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -376,17 +368,17 @@ namespace KNmPastrBD
             }
             catch (CommunicationException ex)
             {
-                // On a communication or timeout failure this returns 0 with the message in
-                // p_txtError and 0 as the output data, rather than raising an error.
+                // On a communication or timeout failure this returns the failure code 1 with the
+                // message in p_txtError and 0 as the output data, rather than raising an error.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -603,15 +595,11 @@ namespace KNmPastrBD
                 pDataOUT = vpData_Out;
                 return Retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The statement may already have run on the server, so it is not sent again.
                 InicializaServer();
-                object[] vpData_In = (object[])pDataIN;
-                object[] vpData_Out;
-                int Retorno;
-                Retorno = com.EjecutarSQL(vpData_In, out vpData_Out, out pStError);
-                pDataOUT = vpData_Out;
-                return Retorno;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
 
             catch (Exception ex)
@@ -631,7 +619,11 @@ namespace KNmPastrBD
             // Stored so that InicializaServer can rebuild the channel after a failure.
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces any earlier channel without closing it.
+            // Aborts any earlier channel, whose connection may be gone, before replacing it.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<KNmPastrBD.ServiceReference.IKNmPastrWCF>(valueA, valueB).Channel;    
         }
 

@@ -150,10 +150,15 @@ public class KNmPastrTests : IDisposable
         Login();
         pastr.AsignaEmpresa(new object[] { "420" });
         RestartServer();
+        // A timed-out write may have reached the server: it reconnects but is not sent again.
+        var ex = Assert.Throws<COMException>(() => pastr.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
+        Assert.Equal("System.TimeoutException  " + Relogin, ex.Message);
         Assert.Equal(0, pastr.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
         // Logged in again as before; the company is not replayed.
         Assert.Equal(new object[] { null, "select 1", "" }, dataOut);
         RestartServer();
+        ex = Assert.Throws<COMException>(() => pastr.AS_ApplyUpdates("clientes", new byte[] { 4 }, 0, out count, ref owner));
+        Assert.Equal("System.TimeoutException" + Relogin, ex.Message);
         Assert.Equal(DBNull.Value, pastr.AS_ApplyUpdates("clientes", new byte[] { 4 }, 0, out count, ref owner));
         Assert.Equal(new byte[] { 4 }, GetRecords("clientes", ""));
     }
@@ -209,7 +214,7 @@ public class KNmPastrTests : IDisposable
     {
         Login();
         RestartServer();
-        Assert.Equal(0, pastr.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
+        Assert.Equal(1, pastr.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
         Assert.Equal(0, dataOut);
         Assert.NotEmpty(error);
         pastr.Set_Appserver("127.0.0.1", port);
