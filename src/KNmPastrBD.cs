@@ -15,7 +15,7 @@ namespace KNmPastrBD
         /// Must be called before any other member, because the channel is only created here. Until
         /// then every call fails on a null channel.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStIp, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -46,8 +46,8 @@ namespace KNmPastrBD
         private object g_data_out;
         private string g_Txterror;
         // valores para el appserver
-        private string g_valueA;
-        private string g_valueB;
+        private string g_Ip;
+        private string g_Puerto;
 
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace KNmPastrBD
             // replays the last login data. This is needed because the service contract requires a
             // session, so a new channel starts without the earlier login. Settings sent through
             // AsignaEmpresa are not replayed.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Ip, g_Puerto);
             // A return value of 1 is treated as a failed login and raised to the COM caller with
             // the server's error text. A communication or timeout failure inside ProgramLogin
             // returns 1 too, with the exception's text, so it raises here as well.
@@ -612,19 +612,19 @@ namespace KNmPastrBD
         ///<summary>
         ///Crea la conexion con el Appserver 
         ///</summary>
-        ///<param name="valueA">Ip del Appserver</param>
-        ///<param name="valueB">Puerto del Appserver</param>
-        public void Set_Appserver(string valueA,string valueB)
+        ///<param name="pStIp">Ip del Appserver</param>
+        ///<param name="pStPuerto">Puerto del Appserver</param>
+        public void Set_Appserver(string pStIp,string pStPuerto)
         {
             // Stored so that InicializaServer can rebuild the channel after a failure.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Ip = pStIp;
+            g_Puerto = pStPuerto;
             // Aborts any earlier channel, whose connection may be gone, before replacing it.
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<KNmPastrBD.ServiceReference.IKNmPastrWCF>(valueA, valueB).Channel;    
+            com = new ServiceWrapper<KNmPastrBD.ServiceReference.IKNmPastrWCF>(pStIp, pStPuerto).Channel;    
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
