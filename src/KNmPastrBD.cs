@@ -5,7 +5,7 @@ using KactusDiscovery;
 namespace KNmPastrBD
 {
     /// <summary>
-    /// Declara todos los m?todos que accede en el Appserver
+    /// Declara todos los métodos que accede en el Appserver
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true),
     System.Runtime.InteropServices.Guid("5992B9F6-DD00-4576-AC97-E446192DDB71")]
@@ -26,7 +26,7 @@ namespace KNmPastrBD
         int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError);
     }
     /// <summary>
-    /// Implementa los m?todos que acceden a los recursos del Appserver
+    /// Implementa los métodos que acceden a los recursos del Appserver
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(true), 
     System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.AutoDual), 
