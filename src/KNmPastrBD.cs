@@ -518,8 +518,7 @@ namespace KNmPastrBD
             try
             {
                 object[] vpData_In = (object[])pDataIN;
-                int Retorno = com.GenerarRMT(vpData_In);
-                return Retorno;
+                return com.GenerarRMT(vpData_In);
             }
             catch (FaultException ex)
             {
